@@ -1,0 +1,105 @@
+using Blazored.LocalStorage;
+
+using Talletro.Blazor.WASM.Extensions;
+using Talletro.Blazor.WASM.Identity;
+using Talletro.Shared.Models;
+
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
+
+using MudBlazor;
+
+using System.Security.Claims;
+using System.Text.RegularExpressions;
+using System.Windows.Input;
+
+namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
+{
+    [Authorize]
+    public class NavMenuItem : ComponentBase
+    {
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            while (Pages?.Where(p => p.ParentPageId == ParentPageId).Any() == true)
+            {
+                var page = Pages.First(p => p.ParentPageId == ParentPageId);
+
+                if (page.IsFolder && Pages.Where(p => p.ParentPageId == page.PageId).Any())
+                {
+                    __builder.OpenComponent<MudNavGroup>(0);
+                    __builder.AddAttribute(1, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>" : page.WebIcon);
+                    __builder.AddAttribute(2, "IconColor", string.IsNullOrWhiteSpace(page.WebIcon) ? Color.Warning : Color.Inherit);
+                    __builder.AddAttribute(3, "Title", page.Title);
+                    __builder.AddAttribute(4, "ChildContent", (RenderFragment)(__builder2 =>
+                    {
+                        foreach (var child in Pages!.Where(p => p.ParentPageId == page.PageId))
+                        {
+                            if (child.IsFolder)
+                            {
+                                __builder2.OpenComponent<NavMenuItem>(5);
+                                __builder2.AddAttribute(6, "Pages", Pages!.Where(p => p.ParentPageId == child.PageId).ToList());
+                                __builder2.AddAttribute(7, "ParentPageId", child.PageId);
+                                __builder2.CloseComponent();
+                            }
+                            else
+                            {
+                                __builder2.OpenComponent<MudNavLink>(8);
+                                __builder2.AddAttribute(9, "Match", NavLinkMatch.All);
+                                __builder2.AddAttribute(10, "Command", NavigateCommand);
+                                __builder2.AddAttribute(11, "CommandParameter", child);
+                                __builder2.AddAttribute(12, "Icon", string.IsNullOrWhiteSpace(child.WebIcon) ? "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zM6 20V4h7v5h5v11H6z\"/>" : child.WebIcon);
+                                __builder2.AddAttribute(13, "ChildContent", (RenderFragment)(__builder3 =>
+                                {
+                                    __builder3.AddContent(14, child.Title);
+                                }));
+                                __builder2.CloseComponent();
+                            }
+                        }
+                    }));
+                    __builder.CloseComponent();
+                }
+                else if (!page.IsFolder)
+                {
+                    __builder.OpenComponent<MudNavLink>(15);
+                    __builder.AddAttribute(16, "Match", NavLinkMatch.All);
+                    __builder.AddAttribute(17, "Command", NavigateCommand);
+                    __builder.AddAttribute(18, "CommandParameter", page);
+                    __builder.AddAttribute(19, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zM6 20V4h7v5h5v11H6z\"/>" : page.WebIcon);
+                    __builder.AddAttribute(20, "ChildContent", (RenderFragment)(__builder2 =>
+                    {
+                        __builder2.AddContent(21, page.Title);
+                    }));
+                    __builder.CloseComponent();
+                }
+
+                Pages.Remove(page);
+            }
+        }
+
+        /// <summary>
+        /// 상위 component인 NavMenu에서 호출
+        /// </summary>
+        [CascadingParameter]
+        ICommand NavigateCommand { get; set; }
+
+        /// <summary>
+        /// 상위 component인 Navmenu에서 호출한 함수에 의해 calling parameter로 전딜된 인수
+        /// </summary>
+        [Parameter]
+        public List<Page>? Pages { get; set; }
+        [Parameter]
+        public string? ParentPageId { get; set; }
+
+        [Inject]
+        private ILocalStorageService _localStorage { get; set; }
+
+        [Inject]
+        private NavigationManager _navigationManager { get; set; }
+
+        [Inject]
+        private TalletroStateProvider _stateProvider { get; set; }
+    }
+}
