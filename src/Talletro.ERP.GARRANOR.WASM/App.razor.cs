@@ -13,10 +13,7 @@ using System.Collections.Generic;
 using Talletro.ERP.GARRANOR.WASM;
 using Talletro.ERP.GARRANOR.WASM.Shared;
 using Talletro.ERP.GARRANOR.WASM.Shared.Layout;
-using Talletro.ERP.GARRANOR.WASM.Shared.Components;
 using Talletro.ERP.GARRANOR.WASM.Pages.Identity;
-using Talletro.ERP.GARRANOR.WASM.Pages.MachineItemSection;
-using Talletro.ERP.GARRANOR.WASM.Pages.ItemMgt.Dialog;
 
 namespace Talletro.ERP.GARRANOR.WASM;
 
@@ -38,6 +35,8 @@ public class App : ComponentBase
 		__builder.CloseComponent();
 		__builder.AddMarkupContent(2, "\n");
 		__builder.OpenComponent<MudSnackbarProvider>(3);
+		__builder.CloseComponent();
+		__builder.OpenComponent<MudPopoverProvider>(25);
 		__builder.CloseComponent();
 		__builder.AddMarkupContent(4, "\n\n\n\n");
 		__builder.OpenComponent<Router>(5);

@@ -11,10 +11,7 @@ using MudBlazor;
 using Talletro.ERP.GARRANOR.WASM;
 using Talletro.ERP.GARRANOR.WASM.Shared;
 using Talletro.ERP.GARRANOR.WASM.Shared.Layout;
-using Talletro.ERP.GARRANOR.WASM.Shared.Components;
 using Talletro.ERP.GARRANOR.WASM.Pages.Identity;
-using Talletro.ERP.GARRANOR.WASM.Pages.MachineItemSection;
-using Talletro.ERP.GARRANOR.WASM.Pages.ItemMgt.Dialog;
 
 namespace Talletro.ERP.GARRANOR.WASM;
 

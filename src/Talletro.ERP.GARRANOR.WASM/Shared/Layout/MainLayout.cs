@@ -21,11 +21,13 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using VagabondK;
+using Page = Talletro.Shared.Models.Page;
 
 namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
 {
     [Authorize]
-    public class MainLayout : LayoutComponentBase
+    public class MainLayout : LayoutComponentBase, IAsyncDisposable
     {
         private const string MenuIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 18h18v-2H3v2zm0-5h18v-2H3v2zm0-7v2h18V6H3z\"/>";
         private const string AppsIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M4 8h4V4H4v4zm6 12h4v-4h-4v4zm-6 0h4v-4H4v4zm0-6h4v-4H4v4zm6 0h4v-4h-4v4zm6-10v4h4V4h-4zm-6 4h4V4h-4v4zm6 6h4v-4h-4v4zm0 6h4v-4h-4v4z\"/>";
@@ -37,7 +39,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
         private const string KeyIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12.65 10C11.83 7.67 9.61 6 7 6c-3.31 0-6 2.69-6 6s2.69 6 6 6c2.61 0 4.83-1.67 5.65-4H17v4h4v-4h2v-4H12.65zM7 14c-1.1 0-2-.9-2-2s.9-2 2-2 2 .9 2 2-.9 2-2 2z\"/>";
         private const string LogoutIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 7l-1.41 1.41L18.17 11H8v2h10.17l-2.58 2.58L17 17l5-5zM4 5h8V3H4c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h8v-2H4V5z\"/>";
 
-        [Inject] IBreakpointService BreakpointListener { get; set; }
+        [Inject] IBrowserViewportService BreakpointListener { get; set; }
         [Inject] IGraphQLClientFactory GraphQLClientFactory { get; set; }
         [Inject] IAuthenticationManager AuthenticationManager { get; set; } = null!;
         [Inject] ILocalStorageService StorageService { get; set; }
@@ -51,11 +53,11 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
 
         bool drawerOpen = true;
         private Breakpoint _breakpoint = Breakpoint.Md;
-        private Guid _subscriptionId;
+        private Guid _subscriptionId = Guid.NewGuid();
         private MudTheme currentTheme = new MudTheme();
         private MudTheme? defaultTheme = new MudTheme()
         {
-            Palette = new Palette()
+            PaletteLight = new PaletteLight()
             {
                 Black = "#272c34",
             },
@@ -66,11 +68,11 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
         };
         private MudTheme? darkTheme = new MudTheme()
         {
-            Palette = new Palette()
+            PaletteLight = new PaletteLight()
             {
                 Black = "#27272f",
                 Background = "#32333d",
-                BackgroundGrey = "#27272f",
+                BackgroundGray = "#27272f",
                 Surface = "#373740",
                 DrawerBackground = "#27272f",
                 DrawerText = "rgba(255,255,255, 0.50)",
@@ -156,8 +158,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                     foreach (var app in apps?.Where(a => a.IsVisible) ?? Enumerable.Empty<AppDefinition>())
                     {
                         menu.OpenComponent<MudMenuItem>(28);
-                        menu.AddAttribute(29, "Command", (ICommand)new InstantCommand<AppDefinition>(SelectApp));
-                        menu.AddAttribute(30, "CommandParameter", (object)app);
+                        menu.AddAttribute(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectApp(app)));
                         menu.AddAttribute(31, "ChildContent", (RenderFragment)(item => item.AddContent(32, app.Name)));
                         menu.CloseComponent();
                     }
@@ -275,7 +276,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                     clientScope.AddAttribute(102, "ChildContent", (RenderFragment)(navigateScope =>
                     {
                         navigateScope.OpenComponent<NavMenu>(103);
-                        navigateScope.AddAttribute(104, "AppId", selectedAppId);
+                        navigateScope.AddAttribute(104, "AppId", selectedApp?.AppId);
                         navigateScope.CloseComponent();
                     }));
                     clientScope.CloseComponent();
@@ -359,15 +360,14 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
         {
             if (firstRender)
             {
-                var result = await BreakpointListener
-                    .Subscribe(breakpoint =>
+                await BreakpointListener
+                    .SubscribeAsync(_subscriptionId, args =>
                         {
-                            _breakpoint = breakpoint;
+                            _breakpoint = args.Breakpoint;
                             InvokeAsync(StateHasChanged);
                         },
                         new ResizeOptions { ReportRate = 250, NotifyOnBreakpointOnly = true }
                     );
-                _subscriptionId = result.SubscriptionId;
 
                 StateHasChanged();
             }
@@ -389,7 +389,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
 
         public async ValueTask DisposeAsync()
         {
-            await BreakpointListener.Unsubscribe(_subscriptionId);
+            await BreakpointListener.UnsubscribeAsync(_subscriptionId);
         }
 
         void DarkMode()

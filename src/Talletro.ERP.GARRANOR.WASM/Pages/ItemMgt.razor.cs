@@ -99,8 +99,8 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
                         __builder4.AddAttribute(46, "Label", "사용");
                         __builder4.AddAttribute(47, "Dense", true);
                         __builder4.AddAttribute(48, "Size", Size.Small);
-                        __builder4.AddAttribute(49, "Checked", isUsed);
-                        __builder4.AddAttribute(50, "CheckedChanged", EventCallback.Factory.Create<bool>(this, __value => { isUsed = __value; }));
+                        __builder4.AddAttribute(49, "Value", isUsed);
+                        __builder4.AddAttribute(50, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => { isUsed = __value; }));
                         __builder4.CloseComponent();
                         __builder4.AddMarkupContent(51, "\n            ");
                         __builder4.OpenComponent<MudButton>(52);
@@ -117,7 +117,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
                 __builder2.AddMarkupContent(56, "\n\n\n    ");
                 __builder2.OpenComponent<MudFab>(57);
                 __builder2.AddAttribute(58, "Color", Color.Primary);
-                __builder2.AddAttribute(59, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+                __builder2.AddAttribute(59, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
                 __builder2.AddAttribute(60, "Label", "추가");
                 __builder2.AddAttribute(61, "Size", Size.Small);
                 __builder2.AddAttribute(62, "IconSize", Size.Small);

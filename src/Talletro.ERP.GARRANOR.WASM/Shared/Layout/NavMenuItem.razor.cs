@@ -15,6 +15,8 @@ using MudBlazor;
 using System.Security.Claims;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
+using Microsoft.AspNetCore.Components.Web;
+using Page = Talletro.Shared.Models.Page;
 
 namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
 {
@@ -48,8 +50,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                             {
                                 __builder2.OpenComponent<MudNavLink>(8);
                                 __builder2.AddAttribute(9, "Match", NavLinkMatch.All);
-                                __builder2.AddAttribute(10, "Command", NavigateCommand);
-                                __builder2.AddAttribute(11, "CommandParameter", child);
+                                __builder2.AddAttribute(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateCommand.Execute(child)));
                                 __builder2.AddAttribute(12, "Icon", string.IsNullOrWhiteSpace(child.WebIcon) ? "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zM6 20V4h7v5h5v11H6z\"/>" : child.WebIcon);
                                 __builder2.AddAttribute(13, "ChildContent", (RenderFragment)(__builder3 =>
                                 {
@@ -65,8 +66,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                 {
                     __builder.OpenComponent<MudNavLink>(15);
                     __builder.AddAttribute(16, "Match", NavLinkMatch.All);
-                    __builder.AddAttribute(17, "Command", NavigateCommand);
-                    __builder.AddAttribute(18, "CommandParameter", page);
+                    __builder.AddAttribute(17, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateCommand.Execute(page)));
                     __builder.AddAttribute(19, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zM6 20V4h7v5h5v11H6z\"/>" : page.WebIcon);
                     __builder.AddAttribute(20, "ChildContent", (RenderFragment)(__builder2 =>
                     {

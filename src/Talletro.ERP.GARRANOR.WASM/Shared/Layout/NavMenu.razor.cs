@@ -16,6 +16,7 @@ using MudBlazor;
 
 using System.Security.Claims;
 using System.Windows.Input;
+using Page = Talletro.Shared.Models.Page;
 
 namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
 {
