@@ -35,7 +35,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                 __builder2.AddAttribute(6, "ChildContent", (RenderFragment)(__builder3 =>
                 {
                     __builder3.OpenComponent<NavMenuItem>(7);
-                    __builder3.AddAttribute(8, "Pages", Pages);
+                    __builder3.AddAttribute(8, "Pages", Pages?.ToList());
                     __builder3.CloseComponent();
                 }));
                 __builder2.CloseComponent();
@@ -71,7 +71,13 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
         protected override async Task OnParametersSetAsync()
         {
             if (!String.IsNullOrWhiteSpace(AppId))
-                Pages = (await GraphQLClient?.GetUserPages(AppId)!)?.OrderBy(p => p.SortOrder)?.ToList();
+            {
+                var appId = AppId;
+                var pages = (await GraphQLClient?.GetUserPages(appId)!)?.OrderBy(p => p.SortOrder)?.ToList();
+                // 응답이 오는 사이에 다른 app이 선택되었으면 그 응답은 버린다.
+                if (appId == AppId)
+                    Pages = pages;
+            }
         }
 
         [Inject]
