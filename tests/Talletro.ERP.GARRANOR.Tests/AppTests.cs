@@ -1,5 +1,6 @@
 using AngleSharp.Dom;
 using Bunit;
+using GraphQL.Client.Extensions;
 using GraphQL.Client.Serializer.Newtonsoft;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -9,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using MudBlazor.Services;
 using Talletro.Blazor.WASM.Client;
+using Talletro.Blazor.WASM.Extensions;
 using Talletro.ERP.GARRANOR.WASM;
 using Talletro.ERP.GARRANOR.WASM.Pages;
 using Talletro.ERP.GARRANOR.WASM.Pages.Identity;
@@ -205,11 +207,29 @@ public class AppTests : BunitContext, IClassFixture<WebApplicationFactory<global
     public async Task Logout_SignsOut_AndShowsLogin()
     {
         var app = await StartSignedIn();
-        app.FindAll(".mud-appbar button").Last().Click();
-        Click(app, ".mud-popover-open .mud-list-item", "로그아웃");
 
+        void OpenLogout()
+        {
+            app.FindAll(".mud-appbar button").Last().Click();
+            Click(app, ".mud-popover-open .mud-list-item", "로그아웃");
+        }
+
+        OpenLogout();
+        Click(app, ".mud-dialog button", "취소");
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".mud-dialog")));
+        Assert.True(storage.ContainsKey("authToken"));
+
+        OpenLogout();
         Click(app, ".mud-dialog button", "로그아웃");
         app.WaitForAssertion(() => app.FindComponent<Login>());
         Assert.False(storage.ContainsKey("authToken"));
+    }
+
+    [Fact]
+    public async Task GraphQL_RefusesARequestWithoutASession()
+    {
+        var client = Services.GetRequiredService<IGraphQLClientFactory>().CreateGraphQLClient("biz");
+
+        await Assert.ThrowsAsync<HttpRequestException>(() => client.GetApps());
     }
 }
