@@ -14,6 +14,7 @@ using Talletro.Blazor.WASM.Extensions;
 using Talletro.ERP.GARRANOR.WASM;
 using Talletro.ERP.GARRANOR.WASM.Pages;
 using Talletro.ERP.GARRANOR.WASM.Pages.Identity;
+using Talletro.ERP.GARRANOR.WASM.Shared.Layout;
 using Talletro.Identity.Client.Interfaces;
 using Xunit;
 
@@ -123,7 +124,12 @@ public class AppTests : BunitContext, IClassFixture<WebApplicationFactory<global
         var app = await StartSignedIn();
 
         Assert.Equal(["홈", "기준 정보"], app.FindAll(".mud-drawer-content > .mud-navmenu > * > .mud-nav-link").Select(e => e.TextContent.Trim()));
-        Assert.Equal(["품목 관리", "거래처 관리", "설비 관리"], app.FindAll(".mud-nav-group .mud-nav-item").Select(e => e.TextContent.Trim()));
+        Assert.Equal(["기준 정보", "설비", "점검"], app.FindAll(".mud-nav-group").Select(e => e.GetAttribute("aria-label")));
+        Assert.Equal(["품목 관리", "거래처 관리", "설비 관리", "점검 일정"], app.FindAll(".mud-nav-group .mud-nav-item").Select(e => e.TextContent.Trim()));
+        // A second render with the same list shows the same menu.
+        var menu = NavMenuText(app);
+        app.FindComponent<NavMenuItem>().Render();
+        Assert.Equal(menu, NavMenuText(app));
 
         Click(app, ".mud-nav-link", "품목 관리");
         app.WaitForAssertion(() => app.FindComponent<ItemMgt>());

@@ -405,6 +405,12 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
             selectedAppId = app.AppId;
             selectedApp = app;
 
+            lazyLoadedAssemblies?.Clear();
+            foreach (var assemblyName in selectedApp.AssemblyName.Split(";", StringSplitOptions.RemoveEmptyEntries))
+            {
+                lazyLoadedAssemblies?.Add(Assembly.Load(assemblyName));
+            }
+
             await StorageService.SetItemAsStringAsync("LastSelectedApp", selectedAppId);
 
             StateHasChanged();

@@ -35,7 +35,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                 __builder2.AddAttribute(6, "ChildContent", (RenderFragment)(__builder3 =>
                 {
                     __builder3.OpenComponent<NavMenuItem>(7);
-                    __builder3.AddAttribute(8, "Pages", Pages?.ToList());
+                    __builder3.AddAttribute(8, "Pages", Pages);
                     __builder3.CloseComponent();
                 }));
                 __builder2.CloseComponent();

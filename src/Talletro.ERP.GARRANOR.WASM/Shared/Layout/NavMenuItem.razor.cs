@@ -25,11 +25,12 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
     {
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
-            while (Pages?.Where(p => p.ParentPageId == ParentPageId).Any() == true)
+            var pages = Pages?.ToList();
+            while (pages?.Where(p => p.ParentPageId == ParentPageId).Any() == true)
             {
-                var page = Pages.First(p => p.ParentPageId == ParentPageId);
+                var page = pages.First(p => p.ParentPageId == ParentPageId);
 
-                if (page.IsFolder && Pages.Where(p => p.ParentPageId == page.PageId).Any())
+                if (page.IsFolder && pages.Where(p => p.ParentPageId == page.PageId).Any())
                 {
                     __builder.OpenComponent<MudNavGroup>(0);
                     __builder.AddAttribute(1, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>" : page.WebIcon);
@@ -42,8 +43,8 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                             if (child.IsFolder)
                             {
                                 __builder2.OpenComponent<NavMenuItem>(5);
-                                __builder2.AddAttribute(6, "Pages", Pages!.Where(p => p.ParentPageId == child.PageId).ToList());
-                                __builder2.AddAttribute(7, "ParentPageId", child.PageId);
+                                __builder2.AddAttribute(6, "Pages", Pages!.Where(p => p.PageId == child.PageId || p.ParentPageId != page.PageId).ToList());
+                                __builder2.AddAttribute(7, "ParentPageId", page.PageId);
                                 __builder2.CloseComponent();
                             }
                             else
@@ -75,7 +76,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                     __builder.CloseComponent();
                 }
 
-                Pages.Remove(page);
+                pages.Remove(page);
             }
         }
 
