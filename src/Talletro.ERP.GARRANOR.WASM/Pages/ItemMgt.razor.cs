@@ -47,7 +47,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
                         __builder4.AddAttribute(10, "ChildContent", (RenderFragment)(__builder5 =>
                         {
                             __builder5.OpenComponent<MudIconButton>(11);
-                            __builder5.AddAttribute(12, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+                            __builder5.AddAttribute(12, "Icon", Icons.Material.Outlined.Search);
                             __builder5.AddAttribute(13, "Title", "조회");
                             __builder5.CloseComponent();
                             __builder5.AddMarkupContent(14, "\n                ");
@@ -57,12 +57,12 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
                             __builder5.CloseComponent();
                             __builder5.AddMarkupContent(18, "\n                ");
                             __builder5.OpenComponent<MudIconButton>(19);
-                            __builder5.AddAttribute(20, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+                            __builder5.AddAttribute(20, "Icon", Icons.Material.Outlined.Add);
                             __builder5.AddAttribute(21, "Title", "추가");
                             __builder5.CloseComponent();
                             __builder5.AddMarkupContent(22, "\n                ");
                             __builder5.OpenComponent<MudIconButton>(23);
-                            __builder5.AddAttribute(24, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M16 9v10H8V9h8m-1.5-6h-5l-1 1H5v2h14V4h-3.5l-1-1zM18 7H6v12c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7z\"/>");
+                            __builder5.AddAttribute(24, "Icon", Icons.Material.Outlined.Delete);
                             __builder5.AddAttribute(25, "Title", "삭제");
                             __builder5.CloseComponent();
                             __builder5.AddMarkupContent(26, "\n                ");
@@ -72,7 +72,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
                             __builder5.CloseComponent();
                             __builder5.AddMarkupContent(30, "\n                ");
                             __builder5.OpenComponent<MudIconButton>(31);
-                            __builder5.AddAttribute(32, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm2 16H5V5h11.17L19 7.83V19zm-7-7c-1.66 0-3 1.34-3 3s1.34 3 3 3 3-1.34 3-3-1.34-3-3-3zM6 6h9v4H6z\"/>");
+                            __builder5.AddAttribute(32, "Icon", Icons.Material.Outlined.Save);
                             __builder5.AddAttribute(33, "Title", "저장");
                             __builder5.CloseComponent();
                             __builder5.AddMarkupContent(34, "\n                ");
@@ -117,14 +117,14 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
                 __builder2.AddMarkupContent(56, "\n\n\n    ");
                 __builder2.OpenComponent<MudFab>(57);
                 __builder2.AddAttribute(58, "Color", Color.Primary);
-                __builder2.AddAttribute(59, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+                __builder2.AddAttribute(59, "StartIcon", Icons.Material.Filled.Add);
                 __builder2.AddAttribute(60, "Label", "추가");
                 __builder2.AddAttribute(61, "Size", Size.Small);
                 __builder2.AddAttribute(62, "IconSize", Size.Small);
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(63, "\n\n    ");
                 __builder2.OpenComponent<MudMenu>(64);
-                __builder2.AddAttribute(65, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+                __builder2.AddAttribute(65, "Icon", Icons.Material.Outlined.Add);
                 __builder2.AddAttribute(66, "Size", Size.Large);
                 __builder2.AddAttribute(67, "AnchorOrigin", Origin.TopRight);
                 __builder2.AddAttribute(68, "TransformOrigin", Origin.BottomRight);

@@ -33,7 +33,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                 if (page.IsFolder && pages.Where(p => p.ParentPageId == page.PageId).Any())
                 {
                     __builder.OpenComponent<MudNavGroup>(0);
-                    __builder.AddAttribute(1, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>" : page.WebIcon);
+                    __builder.AddAttribute(1, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? Icons.Material.Filled.Folder : page.WebIcon);
                     __builder.AddAttribute(2, "IconColor", string.IsNullOrWhiteSpace(page.WebIcon) ? Color.Warning : Color.Inherit);
                     __builder.AddAttribute(3, "Title", page.Title);
                     __builder.AddAttribute(4, "ChildContent", (RenderFragment)(__builder2 =>
@@ -52,7 +52,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                                 __builder2.OpenComponent<MudNavLink>(8);
                                 __builder2.AddAttribute(9, "Match", NavLinkMatch.All);
                                 __builder2.AddAttribute(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateCommand.Execute(child)));
-                                __builder2.AddAttribute(12, "Icon", string.IsNullOrWhiteSpace(child.WebIcon) ? "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zM6 20V4h7v5h5v11H6z\"/>" : child.WebIcon);
+                                __builder2.AddAttribute(12, "Icon", string.IsNullOrWhiteSpace(child.WebIcon) ? Icons.Material.Outlined.InsertDriveFile : child.WebIcon);
                                 __builder2.AddAttribute(13, "ChildContent", (RenderFragment)(__builder3 =>
                                 {
                                     __builder3.AddContent(14, child.Title);
@@ -68,7 +68,7 @@ namespace Talletro.ERP.GARRANOR.WASM.Shared.Layout
                     __builder.OpenComponent<MudNavLink>(15);
                     __builder.AddAttribute(16, "Match", NavLinkMatch.All);
                     __builder.AddAttribute(17, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateCommand.Execute(page)));
-                    __builder.AddAttribute(19, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M14 2H6c-1.1 0-1.99.9-1.99 2L4 20c0 1.1.89 2 1.99 2H18c1.1 0 2-.9 2-2V8l-6-6zM6 20V4h7v5h5v11H6z\"/>" : page.WebIcon);
+                    __builder.AddAttribute(19, "Icon", string.IsNullOrWhiteSpace(page.WebIcon) ? Icons.Material.Outlined.InsertDriveFile : page.WebIcon);
                     __builder.AddAttribute(20, "ChildContent", (RenderFragment)(__builder2 =>
                     {
                         __builder2.AddContent(21, page.Title);
