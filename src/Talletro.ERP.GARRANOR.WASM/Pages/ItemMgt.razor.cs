@@ -201,6 +201,6 @@ namespace Talletro.ERP.GARRANOR.WASM.Pages
 
         private IGraphQLClient? graphQLClient;
 
-        private IEnumerable<string> colums = new string[] { "" };
+        private IEnumerable<string> columns = new string[] { "" };
     }
 }
